@@ -20,6 +20,8 @@ namespace intelliPaper.Regedit
             Question q = new Question();
             // Text is stored as typed, empty or multi-line, since the box accepts Return.
             q.QuestionBody = textBox1.Text;
+            // The short display text; AddQuestion fails on a null Summary.
+            q.Summary = textBox1.Text;
             // Every question saved here gets this one type label; the window offers no other.
             q.QuestionType = "填空题";
             

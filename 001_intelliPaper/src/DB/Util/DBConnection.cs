@@ -434,7 +434,8 @@ namespace intelliPaper.DB.Util
         {
             try
             {
-                DBConn = getConn();
+                // A connection of its own: the field DBConn keeps the one that Select's open Transaction belongs to.
+                SqlConnection DBConn = getConn();
                 SqlDataAdapter sda = new SqlDataAdapter(sql, DBConn);
                 DataTable dt = new DataTable();
                 sda.Fill(dt);
