@@ -236,7 +236,7 @@ namespace cyreFen.UI.Interaction.MouseGesture
                                         this.wnd.Dispatcher.BeginInvoke(new Action(() => 
                                         {
                                             Console.WriteLine("FIRED"); 
-                                            this.OnSensed(this, new GlideEventArg()); 
+                                            this.OnSensed(this, new GlideEventArg { InstantFired = true }); 
                                         }));
                                     }
                                     // The lock is released before break because the finally-less

@@ -76,7 +76,7 @@ namespace cyreFen.UI.Interaction.MouseGesture
             this.wnd = window;
             // Created here so that subclass constructors can assign SensitivityInterval, which
             // writes tmr.Interval.
-            tmr = new System.Timers.Timer();
+            tmr = new System.Timers.Timer(sensitivity);
         }
     }
 }

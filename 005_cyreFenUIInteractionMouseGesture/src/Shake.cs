@@ -89,7 +89,7 @@ namespace cyreFen.UI.Interaction.MouseGesture
                 if (this.OnSensed != null)
                 {
                     Console.WriteLine("shake fired");
-                    this.OnSensed(this, new GlideEventArg());
+                    this.OnSensed(this, new ShakeEventArg());
                 }
             }
 
