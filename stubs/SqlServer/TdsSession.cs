@@ -48,7 +48,10 @@ sealed class TdsSession
                 // RESETCONNECTION (0x08, or 0x10 to keep the transaction): a pooled connection
                 // is reused, and what the last user left open ends here.
                 if ((status & 0x08) != 0 && inTransaction)
+                {
                     Sql("ROLLBACK");
+                    inTransaction = false;
+                }
                 switch (type)
                 {
                     case PreLogin: WritePreLogin(); break;
