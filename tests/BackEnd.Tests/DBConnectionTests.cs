@@ -1,6 +1,9 @@
 // DBConnection's own row calls against the SQL Server stand-in, and its password hash.
+using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
+using System.IO;
 using System.Linq;
 using intelliPaper.DB.Util;
 using Xunit;
@@ -13,6 +16,17 @@ public class DBConnectionTests
     static Dictionary<string, object> Row(string body) =>
         new DBConnection().SelectToList("select * from knowledgepoint").SingleOrDefault(r => (string)r["body"] == body);
 
+    // Sockets to the stand-in on 127.0.0.1:1433 that are still in use: the pool closes its idle
+    // ones, and those whose owner the garbage collector took (GC.Collect first, for a count to
+    // start from).
+    internal static int ConnectionsToServer()
+    {
+        SqlConnection.ClearAllPools();
+        return File.ReadLines("/proc/net/tcp")
+            .Select(l => l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+            .Count(f => f[2] == "0100007F:0599" && f[3] == "01");
+    }
+
     [Fact]
     public void WritingRows_InsertUpdateAndDeleteAreReadBack()
     {
@@ -20,6 +34,7 @@ public class DBConnectionTests
         var db = new DBConnection();
         Assert.True(db.Insert(Point(one), "knowledgepoint"));
         int id = db.GetIdentity();
+        Assert.NotEmpty(db.SelectToList("select id from knowledgepoint"));
         Assert.True(db.Insert(new List<Dictionary<string, object>> { Point(two), Point(three) }, "knowledgepoint"));
         db.CommitTransaction();
         int idTwo = (int)Row(two)["id"], idThree = (int)Row(three)["id"];
@@ -47,6 +62,29 @@ public class DBConnectionTests
     }
 
     [Fact]
+    public void Update_ByConditions_SetsTheColumnItMatchesOn()
+    {
+        string old = DaoTests.Unique("旧"), renamed = DaoTests.Unique("新");
+        var db = new DBConnection();
+        db.Insert(Point(old), "knowledgepoint");
+        db.CommitTransaction();
+
+        db = new DBConnection();
+        Assert.True(db.Update(new Dictionary<string, object> { { "body", renamed } }, new Dictionary<string, object> { { "body", old } }, "knowledgepoint"));
+        db.CommitTransaction();
+        Assert.Null(Row(old));
+        Assert.NotNull(Row(renamed));
+    }
+
+    [Fact]
+    public void Update_WhenThePrimaryKeyLookupFails_ReturnsFalse()
+    {
+        var db = new DBConnection();
+        Assert.False(db.Update(new Dictionary<string, object> { { "id", 1 }, { "importance", 1.0 } }, "dbo.knowledgepoint"));
+        db.CommitTransaction();
+    }
+
+    [Fact]
     public void ReadingRows_EveryReadCallFindsTheRow()
     {
         string body = DaoTests.Unique("读");
@@ -63,6 +101,12 @@ public class DBConnectionTests
             while (reader.Read())
                 found += reader.GetString(1) == body ? 1 : 0;
         Assert.Equal(1, found);
+
+        GC.Collect();
+        int open = ConnectionsToServer();
+        new DBConnection().GetDataSet(sql);
+        new DBConnection().getRow(sql).Close();
+        Assert.InRange(ConnectionsToServer(), 0, open);
     }
 
     [Fact]

@@ -55,6 +55,10 @@ public class DaoTests
 
         var loaded = Dao.GetAllQuestionsDictionary();
         Assert.Equal(loaded.Count, Dao.GetAllQuestions().Count);
+        GC.Collect();
+        int open = DBConnectionTests.ConnectionsToServer();
+        Dao.GetAllQuestions();
+        Assert.InRange(DBConnectionTests.ConnectionsToServer(), 0, open);
         foreach (Question question in questions)
         {
             Question q = loaded[question.ID];

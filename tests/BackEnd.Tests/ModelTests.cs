@@ -81,6 +81,7 @@ public class ModelTests
         };
         Question first = question(), second = question();
         second.TrueAnswers.Reverse();
+        second.KnowledgePoints[0] = KnowledgePoint.CreateShallowCopy(point);
         Assert.Equal(0, first.CompareTo(second));
         second.ErrorAnswers.Add("丙");
         Assert.Equal(-1, first.CompareTo(second));
@@ -92,6 +93,7 @@ public class ModelTests
             return p;
         };
         Paper paperOne = paper(), paperTwo = paper();
+        paperTwo.Questions[0] = question();
         Assert.Equal(0, paperOne.CompareTo(paperTwo));
         paperTwo.TestDate = paperTwo.TestDate.AddDays(1);
         Assert.Equal(-1, paperOne.CompareTo(paperTwo));

@@ -358,6 +358,8 @@ namespace intelliPaper.DB
                             }
                         }
                     }
+                    // Select opened a transaction on its own connection: end it.
+                    dBConnection.CommitTransaction();
                     //获取历史记录
                     sql = string.Format("select * from historymessage where belongsto='题目' and belongstoid={0}", question.ID);
                     var datas2 = dBConnection.SelectToList(sql);
@@ -406,10 +408,10 @@ namespace intelliPaper.DB
             DBConnection dBConnection = new DBConnection();
             Dictionary<string, object> valueDictionary = new Dictionary<string, object>();
             valueDictionary.Add("lastusedate", DateTime.Now);
-            // The new count is the in-memory UseFrequency plus 1, not an increment done in the
+            // The in-memory UseFrequency goes up by 1 and is written, not an increment done in the
             // database. For example, a loaded value of 4 writes 5, whatever the row holds at that
             // moment.
-            valueDictionary.Add("usefrequency", question.UseFrequency + 1);
+            valueDictionary.Add("usefrequency", ++question.UseFrequency);
             Dictionary<string, object> conditionDictionary = new Dictionary<string, object>();
             conditionDictionary.Add("id", question.ID);
             bool flag = dBConnection.Update(valueDictionary, conditionDictionary, "questionbody");
@@ -422,7 +424,7 @@ namespace intelliPaper.DB
                 // The dictionaries are cleared and reused, so each update sends only usefrequency
                 // and the id condition.
                 valueDictionary.Clear();
-                valueDictionary.Add("usefrequency", knowledgePoint.UseFrequency + 1);
+                valueDictionary.Add("usefrequency", ++knowledgePoint.UseFrequency);
                 conditionDictionary.Clear();
                 conditionDictionary.Add("id", knowledgePoint.ID);
                 dBConnection.Update(valueDictionary, conditionDictionary, "knowledgepoint");
@@ -465,7 +467,7 @@ namespace intelliPaper.DB
                         dic.Add("lastusedate", DateTime.Now);
                         // This repeats the bookkeeping in UseQuestion inside this method's own
                         // connection, so the link rows and the counters are committed together.
-                        dic.Add("usefrequency", question.UseFrequency + 1);
+                        dic.Add("usefrequency", ++question.UseFrequency);
                         Dictionary<string, object> condition = new Dictionary<string, object>();
                         condition.Add("id", question.ID);
                         bool flag = dBConnection.Update(dic, condition, "questionbody");
@@ -473,7 +475,7 @@ namespace intelliPaper.DB
                         foreach (var knowledgePoint in question.KnowledgePoints)
                         {
                             dic.Clear();
-                            dic.Add("usefrequency", knowledgePoint.UseFrequency + 1);
+                            dic.Add("usefrequency", ++knowledgePoint.UseFrequency);
                             condition.Clear();
                             condition.Add("id", knowledgePoint.ID);
                             dBConnection.Update(dic, condition, "knowledgepoint");

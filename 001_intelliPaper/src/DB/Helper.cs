@@ -19,13 +19,13 @@ namespace intelliPaper.DB
         /// <returns></returns>
         public static bool StringCollectionEqual(IEnumerable<string> collection, IEnumerable<string> other)
         {
-            // Counts are compared first. The membership check below ignores duplicates, so {a,a,b}
-            // and {a,b,b} still count as equal.
+            // Counts are compared first, then how often each item stands in both, so {a,a,b}
+            // and {a,b,b} differ.
             if (collection.Count() != other.Count())
                 return false;
             foreach (var item in collection)
             {
-                if (!other.Contains(item))
+                if (collection.Count(i => i == item) != other.Count(i => i == item))
                     return false;
             }
             return true;

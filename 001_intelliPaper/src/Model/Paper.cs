@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 
 namespace intelliPaper.Model
@@ -59,14 +60,13 @@ namespace intelliPaper.Model
             if (compared.Difficulty != this.Difficulty) return -1;
             if (compared.Introduction != this.Introduction) return -1;
             if (compared.TestDate != this.TestDate) return -1;
-            // Equal counts plus each question being contained in the other list still lets
-            // duplicates mismatch: [a, a] and [a, b] compare equal. Contains uses Question's own
-            // equality.
+            // Equal counts, then each question standing as often in both lists, by Question's own
+            // CompareTo: [a, a] and [a, b] differ.
             if (compared.Questions.Count != this.Questions.Count) return -1;
             // KnowledgePoints, LastModifyDate and IsEnabled are not compared.
             foreach (Question q in this.Questions)
             {
-                if (!compared.Questions.Contains(q)) return -1;
+                if (compared.Questions.Count(c => c.CompareTo(q) == 0) != this.Questions.Count(c => c.CompareTo(q) == 0)) return -1;
             }
             return 0;
         }

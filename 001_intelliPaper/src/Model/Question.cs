@@ -31,7 +31,7 @@ namespace intelliPaper.Model
                 return -1;
             foreach (KnowledgePoint kp in KnowledgePoints)
             {
-                if (!compared.KnowledgePoints.Contains(kp))
+                if (!compared.KnowledgePoints.Exists(k => k.CompareTo(kp) == 0))
                     return -1;
             }
             return 0;

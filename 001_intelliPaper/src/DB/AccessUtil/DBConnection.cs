@@ -74,6 +74,8 @@ namespace intelliPaper.DB.AccessUtil
 
         public bool ExecuteSql(string sqlString)
         {
+            // A connection of its own: the field DBConn keeps the one that a pending Transaction belongs to.
+            OleDbConnection DBConn = null;
             try
             {
                 DBConn = getConn();
@@ -92,6 +94,10 @@ namespace intelliPaper.DB.AccessUtil
             {
                 MessageBox.Show(ee.Message);
                 throw new Exception();
+            }
+            finally
+            {
+                if (DBConn != null) DBConn.Close();
             }
         }
 
@@ -131,7 +137,7 @@ namespace intelliPaper.DB.AccessUtil
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
-                Transaction.Rollback();
+                if (Transaction != null) Transaction.Rollback();
                 Transaction = null;
                 if (DBConn != null)
                 {
@@ -186,7 +192,7 @@ namespace intelliPaper.DB.AccessUtil
             }
             catch (Exception ex)
             {
-                Transaction.Rollback();
+                if (Transaction != null) Transaction.Rollback();
                 Transaction = null;
                 if (DBConn != null)
                 {
@@ -204,6 +210,8 @@ namespace intelliPaper.DB.AccessUtil
         /// <returns>返回一个List，内容为结果集的每条数据，其中每组数据为一个Dictionary，键为列名，值为可以进行相应类型转换的object</returns>
         public List<Dictionary<string, object>> SelectToList(String sqlString)
         {
+            // A connection of its own: the field DBConn keeps the one that a pending Transaction belongs to.
+            OleDbConnection DBConn = null;
             try
             {
                 DBConn = getConn();
@@ -234,7 +242,7 @@ namespace intelliPaper.DB.AccessUtil
             {
                 if (DBConn != null)
                 {
-                    CloseConn();
+                    DBConn.Close();
                 }
                 MessageBox.Show(ee.Message);
                 return null;
@@ -271,8 +279,8 @@ namespace intelliPaper.DB.AccessUtil
                
                 foreach (KeyValuePair<string, object> p in conditions)
                 {
-                    sql += p.Key + "=@" + p.Key + " and ";
-                    OleDbParameter pa = new OleDbParameter("@" + p.Key, p.Value.GetType());
+                    sql += p.Key + "=@old_" + p.Key + " and ";
+                    OleDbParameter pa = new OleDbParameter("@old_" + p.Key, p.Value.GetType());
                     pa.Value = p.Value;
                     cmd.Parameters.Add(pa);
                 }
@@ -284,7 +292,7 @@ namespace intelliPaper.DB.AccessUtil
             catch(Exception e)
             {
                 MessageBox.Show(e.Message);
-                Transaction.Rollback();
+                if (Transaction != null) Transaction.Rollback();
                 Transaction = null;
                 if(DBConn!= null)
                 {
@@ -303,7 +311,7 @@ namespace intelliPaper.DB.AccessUtil
         {
             try
             {
-                GetConn();
+                if (Transaction == null) GetConn();
                 OleDbDataAdapter adapter = new OleDbDataAdapter(sqlString, DBConn);
                 adapter.SelectCommand.Transaction = Transaction;
                 DataTable result = new DataTable();

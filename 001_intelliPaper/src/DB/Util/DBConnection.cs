@@ -27,12 +27,12 @@ namespace intelliPaper.DB.Util
             catch (SqlException se)
             {
                 MessageBox.Show(se.Message);
-                return null;
+                throw;
             }
             catch (Exception ee)
             {
                 MessageBox.Show(ee.Message);
-                return null;
+                throw;
             }
         }
 
@@ -67,9 +67,16 @@ namespace intelliPaper.DB.Util
 
             SqlConnection conn = getConn();
             conn.Open();
-            SqlCommand cmd = new SqlCommand(sql, conn);
-            int num = cmd.ExecuteNonQuery();
-            conn.Close();
+            int num;
+            try
+            {
+                SqlCommand cmd = new SqlCommand(sql, conn);
+                num = cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                conn.Close();
+            }
 
             if (num > 0)
                 return true;
@@ -112,7 +119,7 @@ namespace intelliPaper.DB.Util
             }
             catch (Exception e)
             {
-                Transaction.Rollback();
+                if (Transaction != null) Transaction.Rollback();
                 Transaction = null;
                 if (DBConn != null)
                 {
@@ -167,7 +174,7 @@ namespace intelliPaper.DB.Util
             }
             catch (Exception e)
             {
-                Transaction.Rollback();
+                if (Transaction != null) Transaction.Rollback();
                 Transaction = null;
                 if (DBConn != null)
                 {
@@ -205,7 +212,7 @@ namespace intelliPaper.DB.Util
             }
             catch (Exception e)
             {
-                Transaction.Rollback();
+                if (Transaction != null) Transaction.Rollback();
                 Transaction = null;
                 if (DBConn != null)
                 {
@@ -249,7 +256,7 @@ namespace intelliPaper.DB.Util
             }
             catch (Exception e)
             {
-                Transaction.Rollback();
+                if (Transaction != null) Transaction.Rollback();
                 Transaction = null;
                 if (DBConn != null)
                 {
@@ -293,7 +300,7 @@ namespace intelliPaper.DB.Util
             }
             catch (Exception e)
             {
-                Transaction.Rollback();
+                if (Transaction != null) Transaction.Rollback();
                 Transaction = null;
                 if (DBConn != null)
                 {
@@ -328,8 +335,8 @@ namespace intelliPaper.DB.Util
                 sql = sql.Substring(0, sql.Length - 1) + " where ";
                 foreach (KeyValuePair<string, object> p in conditions)
                 {
-                    sql += p.Key + "=@" + p.Key + " and ";
-                    SqlParameter pa = new SqlParameter("@"+p.Key, p.Value.GetType());
+                    sql += p.Key + "=@old_" + p.Key + " and ";
+                    SqlParameter pa = new SqlParameter("@old_" + p.Key, p.Value.GetType());
                     pa.Value = p.Value;
                     cmd.Parameters.Add(pa);
                 }
@@ -340,7 +347,7 @@ namespace intelliPaper.DB.Util
             }
             catch (Exception e)
             {
-                Transaction.Rollback();
+                if (Transaction != null) Transaction.Rollback();
                 Transaction = null;
                 if (DBConn != null)
                 {
@@ -391,7 +398,7 @@ namespace intelliPaper.DB.Util
             }
             catch (Exception e)
             {
-                Transaction.Rollback();
+                if (Transaction != null) Transaction.Rollback();
                 Transaction = null;
                 if (DBConn != null)
                 {
@@ -419,7 +426,7 @@ namespace intelliPaper.DB.Util
             }
             catch (Exception e)
             {
-                Transaction.Rollback();
+                if (Transaction != null) Transaction.Rollback();
                 Transaction = null;
                 if (DBConn != null)
                 {
@@ -432,10 +439,11 @@ namespace intelliPaper.DB.Util
 
         public List<Dictionary<string, object> > SelectToList(string sql)
         {
+            // A connection of its own: the field DBConn keeps the one that a pending Transaction belongs to.
+            SqlConnection DBConn = null;
             try
             {
-                // A connection of its own: the field DBConn keeps the one that Select's open Transaction belongs to.
-                SqlConnection DBConn = getConn();
+                DBConn = getConn();
                 SqlDataAdapter sda = new SqlDataAdapter(sql, DBConn);
                 DataTable dt = new DataTable();
                 sda.Fill(dt);
@@ -492,6 +500,10 @@ namespace intelliPaper.DB.Util
             {
                 throw new Exception(err.Message);
             }
+            finally
+            {
+                objConn.Close();
+            }
 
             return ds;
         }
@@ -501,7 +513,7 @@ namespace intelliPaper.DB.Util
             SqlConnection conn = getConn();
             conn.Open();
             SqlCommand cmd = new SqlCommand(sql, conn);
-            SqlDataReader sdr = cmd.ExecuteReader();
+            SqlDataReader sdr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
             return sdr;
         }
     }
