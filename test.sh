@@ -20,6 +20,7 @@ dotnet build BackEnd.sln
 run=$(mktemp -d)
 mkdir -p "$run/ftp/upload"
 echo "1.0.1" > "$run/ftp/upload/version.txt"
+echo "setup 1.0.1" > "$run/ftp/upload/cyreFen.Management.Automation.msi"
 dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll "$run/intelliPaper.db" 001_intelliPaper/src/DB/schema.sql > "$run/sqlserver.log" 2>&1 &
 servers=$!
 $sudo /usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p 21 -u '<ftp-user>' -P '<ftp-password>' -d "$run/ftp" > "$run/ftp.log" 2>&1 &

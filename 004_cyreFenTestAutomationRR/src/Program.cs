@@ -13,16 +13,24 @@ namespace cyreFen.Test.Automation.RR
         private static Mutex OneInstanceLock;
 
         #region Switcher
+        // Set once intelliPaper.DB.dll holds the new library: a retry then goes on with the last
+        // copy, and doesn't copy over tempDB.db, the only copy of the old one.
+        private static bool dbReplaced = false;
         private static Exception _switch()
         {
             string directory = System.IO.Directory.GetCurrentDirectory() + @"\";
             try
             {
-                File.Copy(directory + "intelliPaper.DB.dll", directory + "tempDB.db", true);
+                if (!dbReplaced)
+                {
+                    File.Copy(directory + "intelliPaper.DB.dll", directory + "tempDB.db", true);
 
-                File.Copy(directory + "intelliPaper.DB1.dll", directory + "intelliPaper.DB.dll", true);
+                    File.Copy(directory + "intelliPaper.DB1.dll", directory + "intelliPaper.DB.dll", true);
+                    dbReplaced = true;
+                }
 
                 File.Copy(directory + "tempDB.db", directory + "intelliPaper.DB1.dll", true);
+                dbReplaced = false;
 
 
                
@@ -115,10 +123,11 @@ namespace cyreFen.Test.Automation.RR
                         }
                     }
 
+                    int performing = 0;
                     foreach (string t in TaskList)
                     {
                         Console.WriteLine("\n");
-                        Console.WriteLine(string.Concat("performing ", TaskList.IndexOf(t)+1, " of ", TaskList.Count ," tasks"));
+                        Console.WriteLine(string.Concat("performing ", ++performing, " of ", TaskList.Count ," tasks"));
 
                         Console.WriteLine(t + " in progress");
 

@@ -21,31 +21,31 @@ namespace cyreFen.Test.Automation.RR
             request.Method = WebRequestMethods.Ftp.DownloadFile;
             
             
-            FtpWebResponse response =(FtpWebResponse) request.GetResponse();
-
-            Stream responseStream = response.GetResponseStream();
-            Stream fileStream = File.Create(filename);
-
-            long length = response.ContentLength;
-            int bufferSize = 2048;
-            int readCount;
-            byte[] buffer = new byte[bufferSize];
-
-            readCount = responseStream.Read(buffer, 0, bufferSize);
-            while (readCount > 0)
+            using (FtpWebResponse response =(FtpWebResponse) request.GetResponse())
+            using (Stream responseStream = response.GetResponseStream())
+            using (Stream fileStream = File.Create(filename))
             {
-                fileStream.Write(buffer, 0, readCount);
-                readCount = responseStream.Read(buffer, 0, bufferSize);
-            }
+                long length = response.ContentLength;
+                int bufferSize = 2048;
+                int readCount;
+                byte[] buffer = new byte[bufferSize];
 
-            responseStream.Close();
-            fileStream.Close();
-            response.Close();
+                readCount = responseStream.Read(buffer, 0, bufferSize);
+                while (readCount > 0)
+                {
+                    fileStream.Write(buffer, 0, readCount);
+                    readCount = responseStream.Read(buffer, 0, bufferSize);
+                }
+
+                responseStream.Close();
+                fileStream.Close();
+                response.Close();
+            }
         }
 
         public void DownloadAndRunNewVersion(string path)
         {
-            Download(FTPServer+ Directory + VersionFileName, path);
+            Download(FTPServer+ Directory + SetupFileName, path);
         }
 
         /// <summary>
@@ -57,9 +57,9 @@ namespace cyreFen.Test.Automation.RR
                 Download(FTPServer + Directory + VersionFileName, "version.txt");
                 FileStream fs = File.Open("version.txt", FileMode.Open);
                 StreamReader r = new StreamReader(fs);
-                string versonOnServer = r.ReadToEnd();
+                string versonOnServer = r.ReadToEnd().Trim();
                 r.Close();
-                if (versonOnServer.CompareTo(OriginalVersion) > 0)
+                if (new Version(versonOnServer).CompareTo(new Version(OriginalVersion)) > 0)
                 {
                     NewVersion = versonOnServer;
                     return true;
@@ -78,6 +78,7 @@ namespace cyreFen.Test.Automation.RR
         public string FTPServer = "ftp://updates.example";
         public string Directory = "/upload/";
         public string VersionFileName = "version.txt";
+        public string SetupFileName = "cyreFen.Management.Automation.msi";
         #endregion
     }
 

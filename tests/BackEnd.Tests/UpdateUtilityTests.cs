@@ -11,6 +11,7 @@ using Xunit;
 public class UpdateUtilityTests
 {
     readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+    Action<string> seen = line => { };
 
     public UpdateUtilityTests()
     {
@@ -31,7 +32,9 @@ public class UpdateUtilityTests
         using (Process process = Process.Start(start))
         {
             process.StandardInput.Close();
-            string output = process.StandardOutput.ReadToEnd();
+            string output = "";
+            for (string line; (line = process.StandardOutput.ReadLine()) != null; seen(line))
+                output += line + "\n";
             process.WaitForExit();
             return output;
         }
@@ -60,6 +63,26 @@ public class UpdateUtilityTests
     }
 
     [Fact]
+    public void DbMigration_WhenTheLastCopyFails_TheRetryStillGivesTheOldLibraryItsPlace()
+    {
+        Write("intelliPaper.DB.dll", "current");
+        string next = Path.Combine(folder, "intelliPaper.DB1.dll");
+        // A file that reads but can't be written, as a locked one is: the swap's last copy fails once.
+        Process.Start("ln", "-s /proc/version \"" + next + "\"").WaitForExit();
+        seen = line =>
+        {
+            if (line.Contains("task failed attempt 1:"))
+            {
+                File.Delete(next);
+                File.WriteAllText(next, "next");
+            }
+        };
+
+        Assert.Contains("*********ok*********", Run("dbmigration"));
+        Assert.Equal("current", File.ReadAllText(next));
+    }
+
+    [Fact]
     public void DbMigration_WithoutTheNewLibrary_ReportsEveryFailedTryAndKeepsTheOldOne()
     {
         string current = Write("intelliPaper.DB.dll", "current");
@@ -79,8 +102,19 @@ public class UpdateUtilityTests
         string output = Run("update");
 
         Assert.Contains("update in progress", output);
-        Assert.Equal(File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("FTP_ROOT"), "upload", "version.txt")),
+        Assert.Equal(File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("FTP_ROOT"), "upload", "cyreFen.Management.Automation.msi")),
             File.ReadAllText(Path.Combine(folder, "Desktop", "cyreFen.Management.Automation.msi")));
+    }
+
+    [Fact]
+    public void NewVersionDetected_ComparesTheVersionsNumberByNumber()
+    {
+        File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("FTP_ROOT"), "upload", "version10.txt"), "10.0.0");
+        Type updateTask = Assembly.Load("cyreFen.Test.Automation.RR").GetType("cyreFen.Test.Automation.RR.UpdateTask");
+        object task = Activator.CreateInstance(updateTask, "9.1.0", "<ftp-password>", "<ftp-user>");
+        updateTask.GetField("VersionFileName").SetValue(task, "version10.txt");
+
+        Assert.True((bool)updateTask.GetMethod("NewVersionDetected").Invoke(task, null));
     }
 
     // Mono's named mutexes are per process, so a second process can't see the first one's: the
