@@ -127,7 +127,13 @@ namespace cyreFen.UI.Interaction.MouseGesture
         {
             Monitor.Enter(lock_);
 
-            thread = new Thread(new ParameterizedThreadStart(tmr_Elapsed));
+            // A press released before the gesture qualified, or outside the window, left its state,
+            // and in the second case its sampling thread: both end here, so each press starts from
+            // the reference pass.
+            try { this.thread.Abort(); } catch { }
+            this.ClrState();
+
+            thread = new Thread(new ParameterizedThreadStart(tmr_Elapsed)) { IsBackground = true };
             Win32.GetCursorPos(out this.pt);
             // startPt stays fixed for the press; distanceCovered is measured from it in a straight
             // line.
@@ -258,9 +264,9 @@ namespace cyreFen.UI.Interaction.MouseGesture
                         }
                         else
                         {
-                            Monitor.Exit(lock_);
-                            // Called after releasing the lock, so ClrState runs without it here.
+                            // ClrState runs under the lock, as in the release handler.
                             this.ClrState();
+                            Monitor.Exit(lock_);
                             break;
                         }
                         //assign the new point

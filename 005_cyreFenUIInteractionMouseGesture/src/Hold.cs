@@ -45,7 +45,10 @@ namespace cyreFen.UI.Interaction.MouseGesture
 
             //Check if mouse has moved
             if (pt.X != this.startingPt.X || pt.Y != this.startingPt.Y)
+            {
                 this.ClrState();
+                return;
+            }
 
             //aborting the fire while the duration is not over
             if ((DateTime.Now - startingTime).TotalSeconds < this.holdDuration)
@@ -54,12 +57,10 @@ namespace cyreFen.UI.Interaction.MouseGesture
             //Mouse has reached the duration; Clean up the state and restore the initial evnironment
             this.ClrState();
 
-            // OnSensed is not checked for null here, so with no subscriber the posted call throws
-            // on the UI thread.
             if (this.InstantFire)
             {
                 this.wnd.Dispatcher.BeginInvoke(new Action(()=> {
-                    this.OnSensed(this, new HoldEventArg { InstantFired = true });
+                    this.OnSensed?.Invoke(this, new HoldEventArg { InstantFired = true });
                 }));
             }
             else
@@ -74,7 +75,7 @@ namespace cyreFen.UI.Interaction.MouseGesture
             {
                 this.wnd.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    this.OnSensed(this, new HoldEventArg { InstantFired = false });
+                    this.OnSensed?.Invoke(this, new HoldEventArg { InstantFired = false });
                 }));
             }
 
@@ -87,6 +88,9 @@ namespace cyreFen.UI.Interaction.MouseGesture
             // 140 ms interval and a 1 s hold, firing comes on about the eighth tick.
             this.startingTime = DateTime.Now;
             Win32.GetCursorPos(out this.startingPt);
+            // A tick that reached the duration as the last press was released may have set fire
+            // after the release cleared it.
+            this.fire = false;
 
             this.tmr.Start();
         }

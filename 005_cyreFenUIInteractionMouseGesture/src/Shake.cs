@@ -207,8 +207,13 @@ namespace cyreFen.UI.Interaction.MouseGesture
         {
             Monitor.Enter(this.lock_);
 
+            // A press released outside the window left its sampling thread running, and its
+            // state: both end here.
+            try { this.thread.Abort(); } catch { }
+            this.ClrState();
+
             // A new sampling thread is created for every press; the release handler stops it.
-            this.thread = new Thread(new ParameterizedThreadStart(tmr_Elapsed));
+            this.thread = new Thread(new ParameterizedThreadStart(tmr_Elapsed)) { IsBackground = true };
             Win32.GetCursorPos(out this.pt);
 
             this.lstPst = this.pt;
