@@ -62,27 +62,30 @@ namespace cyreFen.Environment.Performance.WinSAT
             // 7 as well.
             if (System.Environment.OSVersion.Version.Major >= 6)
             {
-                ManagementClass mgmtClass = new ManagementClass("win32_winsat");
-                WinSATSummary score = new WinSATSummary();
-                // Each instance overwrites the score properties, so the last instance's values
-                // remain. With no instances, every property stays null and the empty summary is
-                // still returned.
-                foreach (ManagementBaseObject obj in mgmtClass.GetInstances())
+                using (ManagementClass mgmtClass = new ManagementClass("win32_winsat"))
+                using (ManagementObjectCollection instances = mgmtClass.GetInstances())
                 {
-                    score.CPU = obj["cpuscore"].ToString();
-                    score.DirectX3D = obj["d3dscore"].ToString();
-                    score.Memory = obj["memoryscore"].ToString();
-                    score.Graphics = obj["graphicsscore"].ToString();
-                    score.Disk = obj["Diskscore"].ToString();
-                    foreach (PropertyData fullPropData in obj.Properties)
+                    WinSATSummary score = new WinSATSummary();
+                    // Each instance overwrites the score properties, so the last instance's values
+                    // remain. With no instances, every property stays null and the empty summary is
+                    // still returned.
+                    foreach (ManagementBaseObject obj in instances)
                     {
-                        // FullInformation starts as null, and string concatenation treats null as
-                        // empty. Lines from every instance accumulate as "Name : Value", each
-                        // ending in a newline.
-                        score.FullInformation += fullPropData.Name + " : " + fullPropData.Value + "\n";
+                        score.CPU = obj["cpuscore"].ToString();
+                        score.DirectX3D = obj["d3dscore"].ToString();
+                        score.Memory = obj["memoryscore"].ToString();
+                        score.Graphics = obj["graphicsscore"].ToString();
+                        score.Disk = obj["Diskscore"].ToString();
+                        foreach (PropertyData fullPropData in obj.Properties)
+                        {
+                            // FullInformation starts as null, and string concatenation treats null as
+                            // empty. Lines from every instance accumulate as "Name : Value", each
+                            // ending in a newline.
+                            score.FullInformation += fullPropData.Name + " : " + fullPropData.Value + "\n";
+                        }
                     }
+                    return score;
                 }
-                return score;
             }
             else
             {

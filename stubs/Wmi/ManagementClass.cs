@@ -10,7 +10,7 @@ using System.Linq;
 
 namespace System.Management
 {
-    public class ManagementClass
+    public class ManagementClass : IDisposable
     {
         private readonly string className;
 
@@ -19,7 +19,7 @@ namespace System.Management
             className = path;
         }
 
-        public IEnumerable<ManagementBaseObject> GetInstances()
+        public ManagementObjectCollection GetInstances()
         {
             string folder = Environment.GetEnvironmentVariable("WMI_DATA_DIR") ?? ".";
             string file = Directory.GetFiles(folder, "*.txt").FirstOrDefault(f =>
@@ -27,7 +27,7 @@ namespace System.Management
             if (file == null)
                 throw new FileNotFoundException("No instance file for WMI class " + className, Path.Combine(folder, className + ".txt"));
 
-            var instances = new List<ManagementBaseObject>();
+            var instances = new ManagementObjectCollection();
             ManagementBaseObject current = null;
             foreach (string line in File.ReadAllLines(file))
             {
@@ -45,6 +45,18 @@ namespace System.Management
                 current.Properties.Add(new PropertyData(line.Substring(0, eq).Trim(), line.Substring(eq + 1).Trim()));
             }
             return instances;
+        }
+
+        // The file is read whole in GetInstances: nothing stays open.
+        public void Dispose()
+        {
+        }
+    }
+
+    public class ManagementObjectCollection : List<ManagementBaseObject>, IDisposable
+    {
+        public void Dispose()
+        {
         }
     }
 
