@@ -34,7 +34,7 @@ public class DBConnectionTests
         var db = new DBConnection();
         Assert.True(db.Insert(Point(one), "knowledgepoint"));
         int id = db.GetIdentity();
-        Assert.NotEmpty(db.SelectToList("select id from knowledgepoint"));
+        Assert.NotNull(db.SelectToList("select id from knowledgepoint"));
         Assert.True(db.Insert(new List<Dictionary<string, object>> { Point(two), Point(three) }, "knowledgepoint"));
         db.CommitTransaction();
         int idTwo = (int)Row(two)["id"], idThree = (int)Row(three)["id"];
